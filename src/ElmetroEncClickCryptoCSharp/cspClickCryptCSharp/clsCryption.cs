@@ -113,7 +113,7 @@ namespace cspClickCryptCSharp
             int bufLength;
             byte[] tmpStr;
             byte[] setpwStr;
-            setpwStr = Encoding.Default.GetBytes(password.ToCharArray());
+            setpwStr = Encoding.Default.GetBytes((password + "\0").ToCharArray());
             res_code = setEncryptionPassword(context, setpwStr);
 
             //////////////////////////////////////////////////////////////////////////////////////////////////////////////////
@@ -174,7 +174,7 @@ namespace cspClickCryptCSharp
 
             byte[] setpwStr;
 
-            setpwStr = Encoding.Default.GetBytes(password.ToCharArray());
+            setpwStr = Encoding.Default.GetBytes((password + "\0").ToCharArray());
             if (password == "")
             {
                 MessageBox.Show("비밀번호를 입력 해 주세요", "C# test program");
@@ -188,7 +188,7 @@ namespace cspClickCryptCSharp
                 // decryptDataWithKey : 대칭키 복호화 
                 //////////////////////////////////////////////////////////////////////////////////////////////////////////////////
                 string mystr = srcString;
-                byte[] mybyte = Encoding.Default.GetBytes(mystr.ToCharArray());
+                byte[] mybyte = Encoding.Default.GetBytes((mystr + "\0").ToCharArray());
 
                 int tmpLength = mybyte.GetLength(0);
 
@@ -202,7 +202,7 @@ namespace cspClickCryptCSharp
                     String tempStrBuf = new String(strBuf);
                     byte[] tempStr = unicode.GetBytes(tempStrBuf);
 
-                    OutputData = Encoding.Default.GetString(tempStr);
+                    OutputData = Encoding.Default.GetString(tempStr, 0, outbufLength);
                 }
             }
         }
