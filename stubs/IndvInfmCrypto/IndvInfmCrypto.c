@@ -1,6 +1,6 @@
 /*
  * Stand-in for the vendor's native library IndvInfmCrypto.dll, which can't be had here.
- * It holds only the nine functions that clsCryption calls and does the real work through
+ * It holds only the ten functions that clsCryption calls and does the real work through
  * OpenSSL's libcrypto: AES-256-CBC with key and IV derived from the password and a random
  * salt (PBKDF2-HMAC-SHA256); the salt is put in front of the cipher text.
  * clsCryption reads every buffer it gets back as UTF-16 text up to the first 16-bit zero,
@@ -55,6 +55,17 @@ int initialize(void **context)
 {
     *context = calloc(1, sizeof(crypto_context));
     return *context ? 0 : -1;
+}
+
+int release(void **context)
+{
+    crypto_context *ctx = *context;
+
+    if (ctx)
+        free(ctx->password);
+    free(ctx);
+    *context = NULL;
+    return 0;
 }
 
 int setEncryptionPassword(void *context, const char *password)
