@@ -8,7 +8,7 @@ public class MessageBoxTests
 {
     // Lets the message box that call shows appear, reads its title and closes it.
     // The timer ticks inside the box's modal loop.
-    static string CloseMessageBox(Action call)
+    internal static string CloseMessageBox(Action call)
     {
         string title = null;
         using (var timer = new Timer { Interval = 50 })
@@ -46,6 +46,19 @@ public class MessageBoxTests
         string title = CloseMessageBox(() => result = new clsCryption().encryptFromElmetroEncryption("", "안녕하세요", ""));
 
         Assert.Equal("에러 코드 : 1", title);
+        Assert.Null(result);
+    }
+
+    [Fact]
+    public void DamagedTextShowsTheErrorAndGivesNoText()
+    {
+        var cryption = new clsCryption();
+        cryption.decryptFromElmetroEncryption("password", cryption.encryptFromElmetroEncryption("password", "안녕하세요", ""), "");
+        string result = "";
+
+        string title = CloseMessageBox(() => result = cryption.decryptFromElmetroEncryption("password", "AAAA", ""));
+
+        Assert.Equal("에러 코드 : 3", title);
         Assert.Null(result);
     }
 }

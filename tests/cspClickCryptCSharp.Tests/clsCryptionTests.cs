@@ -6,13 +6,16 @@ public class clsCryptionTests
     // "안녕하세요" is 15 bytes in UTF-8 (odd), "password" is 8 bytes.
     const string Text = "안녕하세요";
 
-    [Fact]
-    public void RoundTripGivesTheTextBack()
+    // In "مرحبا بالعالم" some UTF-8 bytes D8 fall where a UTF-16 read would take them for lone surrogates.
+    [Theory]
+    [InlineData(Text)]
+    [InlineData("مرحبا بالعالم")]
+    public void RoundTripGivesTheTextBack(string text)
     {
-        string encrypted = new clsCryption().encryptFromElmetroEncryption("password", Text, "");
+        string encrypted = new clsCryption().encryptFromElmetroEncryption("password", text, "");
 
-        Assert.NotEqual(Text, encrypted);
-        Assert.Equal(Text, new clsCryption().decryptFromElmetroEncryption("password", encrypted, ""));
+        Assert.NotEqual(text, encrypted);
+        Assert.Equal(text, new clsCryption().decryptFromElmetroEncryption("password", encrypted, ""));
     }
 
     [Fact]
@@ -20,6 +23,10 @@ public class clsCryptionTests
     {
         string encrypted = new clsCryption().encryptFromElmetroEncryption("password", Text, "");
 
-        Assert.NotEqual(Text, new clsCryption().decryptFromElmetroEncryption("passw0rd", encrypted, ""));
+        string result = "";
+
+        MessageBoxTests.CloseMessageBox(() => result = new clsCryption().decryptFromElmetroEncryption("passw0rd", encrypted, ""));
+
+        Assert.NotEqual(Text, result);
     }
 }

@@ -90,6 +90,7 @@ namespace cspClickCryptCSharp
         private unsafe void encryptWithKeyUsingWin32(string srcPassword, string srcString)
         {
             int res_code = 0;
+            OutputData = null;
 
             string password = srcPassword;
             string source_data = srcString;
@@ -141,15 +142,19 @@ namespace cspClickCryptCSharp
                 //////////////////////////////////////////////////////////////////////////////////////////////////////////////////
 
                 res_code = free_memory(&strBuf);
+                res_code = free_memory(&strEncodeBuf);
             }
 
-
-            
+            fixed (void** p = &context)
+            {
+                res_code = release(p);
+            }
         }
 
         private unsafe void decryptWithKeyUsingWin32(string srcPassword, string srcString)
         {
             int res_code = 0;
+            OutputData = null;
 
             string password = srcPassword;
             Encoding utf8 = Encoding.UTF8;
@@ -196,14 +201,22 @@ namespace cspClickCryptCSharp
                 res_code = decryptDataWithKey(context, strEncodeBuf, bufLength, &strBuf, &outbufLength);
                 if (res_code != 0)
                 {
+                    alarmErrorMessage();
                 }
                 else
                 {
-                    String tempStrBuf = new String(strBuf);
-                    byte[] tempStr = unicode.GetBytes(tempStrBuf);
+                    byte[] tempStr = new byte[outbufLength];
+                    Marshal.Copy((IntPtr)strBuf, tempStr, 0, outbufLength);
 
                     OutputData = Encoding.Default.GetString(tempStr, 0, outbufLength);
+                    res_code = free_memory(&strBuf);
                 }
+                res_code = free_memory(&strEncodeBuf);
+            }
+
+            fixed (void** p = &context)
+            {
+                res_code = release(p);
             }
         }
 
