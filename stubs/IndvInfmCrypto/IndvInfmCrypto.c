@@ -3,7 +3,7 @@
  * It holds only the ten functions that clsCryption calls and does the real work through
  * OpenSSL's libcrypto: AES-256-CBC with key and IV derived from the password and a random
  * salt (PBKDF2-HMAC-SHA256); the salt is put in front of the cipher text.
- * clsCryption reads every buffer it gets back as UTF-16 text up to the first 16-bit zero,
+ * clsCryption reads the Base64 text and the error message as UTF-16 text up to the first 16-bit zero,
  * so each one handed out here is followed by three zero bytes.
  */
 #include <stdlib.h>
