@@ -95,7 +95,6 @@ namespace cspClickCryptCSharp
             string password = srcPassword;
             string source_data = srcString;
 
-            Encoding utf8 = Encoding.UTF8;
             Encoding unicode = Encoding.Unicode;
             //////////////////////////////////////////////////////////////////////////////////////////////////////////////
             /////// initialize 
@@ -157,8 +156,6 @@ namespace cspClickCryptCSharp
             OutputData = null;
 
             string password = srcPassword;
-            Encoding utf8 = Encoding.UTF8;
-            Encoding unicode = Encoding.Unicode;
             //////////////////////////////////////////////////////////////////////////////////////////////////////////////
             /////// initialize 
             //////////////////////////////////////////////////////////////////////////////////////////////////////////////
@@ -195,8 +192,6 @@ namespace cspClickCryptCSharp
                 string mystr = srcString;
                 byte[] mybyte = Encoding.Default.GetBytes((mystr + "\0").ToCharArray());
 
-                int tmpLength = mybyte.GetLength(0);
-
                 res_code = decodeBase64(context, mybyte, &strEncodeBuf, &bufLength);
                 res_code = decryptDataWithKey(context, strEncodeBuf, bufLength, &strBuf, &outbufLength);
                 if (res_code != 0)
@@ -226,7 +221,6 @@ namespace cspClickCryptCSharp
             char* strBuf = null;
             int errorCode = 0;
             string strErrorCode = "";
-            int tmpLength = 0;
             string errorMessage = "";
 
             Encoding unicode = Encoding.Unicode;
