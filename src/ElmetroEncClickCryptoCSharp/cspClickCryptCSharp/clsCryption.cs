@@ -113,14 +113,14 @@ namespace cspClickCryptCSharp
             int bufLength;
             byte[] tmpStr;
             byte[] setpwStr;
-            setpwStr = Encoding.Default.GetBytes((password + "\0").ToCharArray());
+            setpwStr = Encoding.Default.GetBytes(password + "\0");
             res_code = setEncryptionPassword(context, setpwStr);
 
             //////////////////////////////////////////////////////////////////////////////////////////////////////////////////
             // encryptDataWithKey : 대칭키 암호화 
             //////////////////////////////////////////////////////////////////////////////////////////////////////////////////
 
-            tmpStr = Encoding.Default.GetBytes(source_data.ToCharArray());
+            tmpStr = Encoding.Default.GetBytes(source_data);
             int tmpLength = tmpStr.GetLength(0);
             res_code = encryptDataWithKey(context, tmpStr, tmpLength, &strBuf, &bufLength);
             if (res_code != 0)
@@ -176,7 +176,7 @@ namespace cspClickCryptCSharp
 
             byte[] setpwStr;
 
-            setpwStr = Encoding.Default.GetBytes((password + "\0").ToCharArray());
+            setpwStr = Encoding.Default.GetBytes(password + "\0");
             if (password == "")
             {
                 MessageBox.Show("비밀번호를 입력 해 주세요", "C# test program");
@@ -189,8 +189,7 @@ namespace cspClickCryptCSharp
                 //////////////////////////////////////////////////////////////////////////////////////////////////////////////////
                 // decryptDataWithKey : 대칭키 복호화 
                 //////////////////////////////////////////////////////////////////////////////////////////////////////////////////
-                string mystr = srcString;
-                byte[] mybyte = Encoding.Default.GetBytes((mystr + "\0").ToCharArray());
+                byte[] mybyte = Encoding.Default.GetBytes(srcString + "\0");
 
                 res_code = decodeBase64(context, mybyte, &strEncodeBuf, &bufLength);
                 res_code = decryptDataWithKey(context, strEncodeBuf, bufLength, &strBuf, &outbufLength);
@@ -203,7 +202,7 @@ namespace cspClickCryptCSharp
                     byte[] tempStr = new byte[outbufLength];
                     Marshal.Copy((IntPtr)strBuf, tempStr, 0, outbufLength);
 
-                    OutputData = Encoding.Default.GetString(tempStr, 0, outbufLength);
+                    OutputData = Encoding.Default.GetString(tempStr);
                     res_code = free_memory(&strBuf);
                 }
                 res_code = free_memory(&strEncodeBuf);
